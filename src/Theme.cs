@@ -84,6 +84,9 @@ namespace NekoAlarm
         readonly Timer tick = new Timer { Interval = 1000 };
         readonly App app;
         readonly Dictionary<int, Label> left = new Dictionary<int, Label>();
+        // One font and one tooltip serve every row, so a rebuild makes no new handles for them.
+        readonly Font leftFont = new Font("Yu Gothic UI", 13f, FontStyle.Bold);
+        readonly ToolTip tip = new ToolTip();
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         static extern IntPtr SendMessage(IntPtr h, int m, IntPtr w, string l);
@@ -185,7 +188,9 @@ namespace NekoAlarm
         {
             if (!Visible) return;
             list.SuspendLayout();
-            list.Controls.Clear(); left.Clear();
+            // The old rows are disposed, not only removed, so their window handles are freed.
+            foreach (var c in list.Controls.Cast<Control>().ToList()) c.Dispose();
+            list.Controls.Clear(); left.Clear(); tip.RemoveAll();
             if (app.Items.Count == 0)
                 list.Controls.Add(new Label { Text = "いま動いているものはありません。上に入れるか、ボタンを押すとすぐ始まります",
                     Width = 380, Height = 44, ForeColor = Color.Gray });
@@ -200,7 +205,7 @@ namespace NekoAlarm
                 // Alarm rows get a wider label because they have no pause or restart buttons, and
                 // only the delete button sits at x=338.
                 var lbl = new Label { Left = 10, Top = 24, Width = it.IsAlarm ? 325 : 245, Height = 26, AutoEllipsis = true,
-                    Font = new Font("Yu Gothic UI", 13f, FontStyle.Bold), ForeColor = Theme.Deep };
+                    Font = leftFont, ForeColor = Theme.Deep };
                 // The label is stored by item id so UpdateLeft can refresh the text each second
                 // without rebuilding the rows. Clearing the map on rebuild drops labels from
                 // removed rows.
@@ -216,7 +221,7 @@ namespace NekoAlarm
                     row.Controls.Add(pb);
                     var res = Theme.Btn("↺", 34); res.SetBounds(258, 11, 34, 30);
                     res.Click += (s, e) => app.Restart(x.Id);
-                    new ToolTip().SetToolTip(res, "最初から");
+                    tip.SetToolTip(res, "最初から");
                     row.Controls.Add(res);
                 }
                 list.Controls.Add(row);
