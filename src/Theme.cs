@@ -61,9 +61,6 @@ namespace NekoAlarm
             // counts as Stop, so a due item is never left neither stopped nor snoozed. The done
             // flag keeps stop from running twice after a button already handled it.
             FormClosing += (s, e) => { if (e.CloseReason == CloseReason.UserClosing && !done) { done = true; stop(); } };
-            stopb.Click += (s, e) => done = true;
-            s5.Click += (s, e) => done = true;
-            s10.Click += (s, e) => done = true;
         }
         protected override void OnShown(EventArgs e)
         {
