@@ -117,13 +117,11 @@ namespace NekoAlarm
             var row = new FlowLayoutPanel { Left = 10, Top = 104, Width = 404, Height = 36, WrapContents = false };
             foreach (int m in new[] { 1, 3, 5, 10, 15, 25, 30, 60 })
             {
-                // The loop variable is copied so each click handler keeps its own minute count.
-                int mm = m;
                 var b = Theme.Btn(m < 60 ? m + "分" : "1時間", m < 60 ? 44 : 56);
                 b.Margin = new Padding(2);
                 // Quick buttons start a countdown of m×60 seconds, for example 25 gives 1500, and
                 // take the name field as it is without clearing it.
-                b.Click += (s, e) => app.Add(false, mm * 60, 0, 0, name.Text.Trim(), "");
+                b.Click += (s, e) => app.Add(false, m * 60, 0, 0, name.Text.Trim(), "");
                 row.Controls.Add(b);
             }
 
@@ -207,17 +205,16 @@ namespace NekoAlarm
                 // without rebuilding the rows. Clearing the map on rebuild drops labels from
                 // removed rows.
                 left[it.Id] = lbl;
-                var x = it;
                 var del = Theme.Btn("✕", 34); del.SetBounds(338, 11, 34, 30);
-                del.Click += (s, e) => app.Remove(x.Id);
+                del.Click += (s, e) => app.Remove(it.Id);
                 row.Controls.AddRange(new Control[] { nm, lbl, del });
                 if (!it.IsAlarm)
                 {
                     var pb = Theme.Btn(it.Paused ? "▶" : "⏸", 34); pb.SetBounds(298, 11, 34, 30);
-                    pb.Click += (s, e) => app.Pause(x.Id);
+                    pb.Click += (s, e) => app.Pause(it.Id);
                     row.Controls.Add(pb);
                     var res = Theme.Btn("↺", 34); res.SetBounds(258, 11, 34, 30);
-                    res.Click += (s, e) => app.Restart(x.Id);
+                    res.Click += (s, e) => app.Restart(it.Id);
                     tip.SetToolTip(res, "最初から");
                     row.Controls.Add(res);
                 }
