@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace NekoAlarm
 {
-    static class W
+    static class User32
     {
         [DllImport("user32.dll")]
         public static extern bool SetForegroundWindow(IntPtr h);

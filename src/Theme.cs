@@ -68,7 +68,7 @@ namespace NekoAlarm
             // Activate alone may not bring a window forward when another process has focus, so
             // SetForegroundWindow is also called with this form's handle.
             Activate();
-            W.SetForegroundWindow(Handle);
+            User32.SetForegroundWindow(Handle);
         }
     }
 
